@@ -1,3 +1,4 @@
+using Ads;
 using Microsoft.UI.Xaml;
 using RateUs.Domain;
 using RateUs.Infrastructure;
@@ -49,7 +50,10 @@ public sealed class RateUsManager {
     /// </summary>
     private bool _isAttemptShowWasBlocked;
     private bool _isDisplayBlocked;
-    private RateUsManager() { }
+    private RateUsManager() {
+        AdsManager.Instance.ShowingAds += ShowingAdsHandlerAsync;
+        AdsManager.Instance.ShowingAdsCompleted += ShowingAdsCompletedHandler;
+    }
 
     /// <summary>
     /// Добавляем hwnd
