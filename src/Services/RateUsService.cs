@@ -24,7 +24,7 @@ public sealed class RateUsService {
     /// Evaluated once when the instance is created; if the last show was within three months,
     /// nothing is built or counted until the app restarts.
     /// </summary>
-    private readonly bool _needTrigger = RateUsManager.Instance.LastShowDateRating.Value.AddMonths(3) < DateTimeOffset.Now;
+    private readonly bool _needTrigger = RateUsManager.Instance.LastShowDateRating.Value.AddMonths(RateUsManager.COUNT_OF_MONTHS_UNTIL_NEXT_SHOW_RATE_US) < DateTimeOffset.Now;
 
     private EventCounterTrigger _eventConvert;
     private EventCounterTrigger _eventPrint;
