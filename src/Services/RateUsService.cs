@@ -1,5 +1,4 @@
 using System;
-using RateUs;
 using RateUs.RateUsTriggers;
 
 namespace RateUs.Services;
@@ -55,7 +54,7 @@ public sealed class RateUsService {
             return;
 
         if (RateUsManager.Instance.HaveCounterTrigger(PRINT_TRIGGER_ID) && _eventPrint != null)
-            await _eventPrint!.InvokeAsync();
+            await _eventPrint.InvokeAsync();
     }
 
     private void ConvertTriggerInit() {
