@@ -74,10 +74,10 @@ public sealed class RateUsManager {
     /// <summary>
     /// Проверяет зарегистрирован ли переданный триггер
     /// </summary>
-    /// <param name="eventCounterTrigger">Триггер, который проверяем.</param>
-    /// <returns>True - если зарегистрирован. False - ес иначе.</returns>
-    public bool CheckRegisteredTrigger(Enumeration eventCounterTrigger) =>
-        _timerTriggers.ContainsKey(eventCounterTrigger.Id) || _eventCounterTriggers.ContainsKey(eventCounterTrigger.Id);
+    /// <param name="trigger">Триггер, который проверяем.</param>
+    /// <returns>True - если зарегистрирован. False - если иначе.</returns>
+    public bool CheckRegisteredTrigger(Enumeration trigger) =>
+        _timerTriggers.ContainsKey(trigger.Id) || _eventCounterTriggers.ContainsKey(trigger.Id);
 
     /// <summary>
     /// Удаляет все триггеры
